@@ -14,7 +14,7 @@ namespace DailyWord
 {
     public partial class MainPage : TabbedPage
     {
-        private readonly string BASE_URL = "http://203.0.113.10:5775/api/";
+        private readonly string BASE_URL = Environment.GetEnvironmentVariable("DAILYWORD_API_URL") ?? "http://203.0.113.10:5775/api/";
         ObservableCollection<WordsListModelGrouped> _observableList;
         private readonly string ALPHA_CHAR = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
