@@ -13,17 +13,32 @@ using Xunit;
 
 namespace DailyWord.Tests
 {
-    public class PhoneTests
+    public class PhoneTests : IDisposable
     {
+        // The tests' own words; TODAY is replaced by today's date, or by another day.
+        const string Words = @"[
+  { ""WordID"": 1, ""Word"": ""Abundant"", ""WordMeaning"": ""more than enough"", ""WordSentence"": ""An abundant harvest."", ""WordDate"": ""2020-04-05"" },
+  { ""WordID"": 2, ""Word"": ""Eloquent"", ""WordMeaning"": ""well spoken"", ""WordSentence"": ""An eloquent speech."", ""WordDate"": ""2020-04-06"" },
+  { ""WordID"": 3, ""Word"": ""Candid"", ""WordMeaning"": ""open and honest"", ""WordSentence"": ""A candid answer."", ""WordDate"": ""2020-04-08"" },
+  { ""WordID"": 4, ""Word"": ""Meticulous"", ""WordMeaning"": ""careful about detail"", ""WordSentence"": ""A meticulous watchmaker."", ""WordDate"": ""TODAY"" },
+  { ""WordID"": 5, ""Word"": ""Ephemeral"", ""WordMeaning"": ""lasting a short time"", ""WordSentence"": ""An ephemeral bloom."", ""WordDate"": ""2020-04-07"" }
+]";
         const string NotConnected = "alert: Error: You are not connected to internet. [OK]";
         static readonly string Today = DateTime.Now.ToString("dd-MM-yyyy");
         readonly StringWriter screen = new StringWriter();
+        Process api;
 
         public PhoneTests()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
             Environment.SetEnvironmentVariable("DAILYWORD_API_URL", $"http://127.0.0.1:{FreePort()}/api/");
             Console.SetOut(screen);
+        }
+
+        public void Dispose()
+        {
+            api?.Kill(true);
+            api?.WaitForExit();
         }
 
         static int FreePort()
@@ -33,6 +48,24 @@ namespace DailyWord.Tests
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        // Starts stubs/WordApi on a free loopback port with the tests' words and points the app at it.
+        void StartApi(bool wordToday = true)
+        {
+            var data = Path.GetTempFileName();
+            File.WriteAllText(data, Words.Replace("TODAY", wordToday ? DateTime.Now.ToString("yyyy-MM-dd") : "2020-04-09"));
+            var url = $"http://127.0.0.1:{FreePort()}";
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            start.ArgumentList.Add(AppContext.BaseDirectory.Replace(Path.Combine("tests", "DailyWord.Tests"), Path.Combine("stubs", "WordApi")) + "WordApi.dll");
+            start.ArgumentList.Add(data);
+            start.Environment["ASPNETCORE_URLS"] = url;
+            var listening = new TaskCompletionSource();
+            api = Process.Start(start);
+            api.OutputDataReceived += (sender, e) => { if (e.Data?.Contains("Now listening") == true) listening.TrySetResult(); };
+            api.BeginOutputReadLine();
+            Assert.True(listening.Task.Wait(TimeSpan.FromSeconds(30)), "the word service did not start");
+            Environment.SetEnvironmentVariable("DAILYWORD_API_URL", url + "/api/");
         }
 
         // Starts the phone, gives it the commands, and returns what it printed.
@@ -102,6 +135,56 @@ namespace DailyWord.Tests
             var output = Run("tab Settings\nclick btnSuggest\nclick btnFeedback\n", "offline");
             Assert.Contains("mail to: contact@wordaday.example; subject: Suggestions (Word a Day)\n", output);
             Assert.Contains("mail to: contact@wordaday.example; subject: Feedback (Word a Day)\n", output);
+        }
+
+        [Fact]
+        public void StartShowsTodaysWordFromTheService()
+        {
+            StartApi();
+            var output = Run("tab List\n");
+            Assert.StartsWith($"[Daily Word] | List | Settings\nDaily Word\n{Today}\n[btnDate: icon_date]\nMeticulous\n[btnSpeak: icon_sound]\ncareful about detail\nA meticulous watchmaker.\n\n", output);
+            Assert.StartsWith("Daily Word | [List] | Settings\n<Search Word....>\nA\n", Last(output));
+        }
+
+        [Fact]
+        public void StartWithNoWordForTodayShowsTheBuiltInWord()
+        {
+            StartApi(wordToday: false);
+            var output = Run("");
+            Assert.Contains($"{Today}\n[btnDate: icon_date]\nFlabbergasted\n", output);
+            Assert.DoesNotContain("alert", output);
+        }
+
+        [Fact]
+        public void StartWithTheServiceUnreachableAlertsAndShowsTheListTabsRetry()
+        {
+            var output = Run("tab List\n");
+            Assert.StartsWith("alert: Error: Cannot Get Today's Word. Check Your Internet Connection. [OK]\n", output);
+            Assert.Contains("\nFlabbergasted\n", output);
+            Assert.Equal("Daily Word | [List] | Settings\nNot Connected To Internet.\n\n Cannot Fetch List Of Words.\n[btnRetryList: Try Again]\n\n", Last(output));
+        }
+
+        [Fact]
+        public void CalendarShowsTheChosenDatesWordOrAlerts()
+        {
+            StartApi();
+            var output = Run("click btnDate\n2020-04-05\n");
+            Assert.Contains("date (yyyy-MM-dd)?\n", output);
+            var chosen = Last(output);
+            Assert.Contains("\n05-04-2020\n[btnDate: icon_date]\nAbundant\n[btnSpeak: icon_sound]\nmore than enough\nAn abundant harvest.\n", chosen);
+
+            output = Run("click btnDate\n2020-04-05\nclick btnDate\n2020-05-01\n");
+            Assert.Contains("alert: Error: No Data Found For Your Selected Date. [OK]\n", output);
+            Assert.Equal(chosen, Last(output));
+        }
+
+        [Fact]
+        public void TryAgainOnceOnlineShowsTheList()
+        {
+            StartApi();
+            var output = Run("network on\ntab List\nclick btnRetryList\n", "offline");
+            Assert.StartsWith("Daily Word | [List] | Settings\n<Search Word....>\nA\n", Last(output));
+            Assert.DoesNotContain("Try Again", Last(output));
         }
     }
 }
