@@ -81,7 +81,7 @@ namespace DailyWord.Stubs
             Print();
         }
 
-        void Command(string line)
+        public void Command(string line)
         {
             var verb = line.Split(' ')[0];
             var rest = line.Substring(verb.Length).Trim();

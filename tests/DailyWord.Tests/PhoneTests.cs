@@ -24,6 +24,7 @@ namespace DailyWord.Tests
   { ""WordID"": 5, ""Word"": ""Ephemeral"", ""WordMeaning"": ""lasting a short time"", ""WordSentence"": ""An ephemeral bloom."", ""WordDate"": ""2020-04-07"" }
 ]";
         const string NotConnected = "alert: Error: You are not connected to internet. [OK]";
+        const string WholeList = "Daily Word | [List] | Settings\n<Search Word....>\nA\n  Abundant\nC\n  Candid\nE\n  Eloquent\n  Ephemeral\nM\n  Meticulous\n\n";
         static readonly string Today = DateTime.Now.ToString("dd-MM-yyyy");
         readonly StringWriter screen = new StringWriter();
         Process api;
@@ -182,9 +183,41 @@ namespace DailyWord.Tests
         public void TryAgainOnceOnlineShowsTheList()
         {
             StartApi();
-            var output = Run("network on\ntab List\nclick btnRetryList\n", "offline");
-            Assert.StartsWith("Daily Word | [List] | Settings\n<Search Word....>\nA\n", Last(output));
-            Assert.DoesNotContain("Try Again", Last(output));
+            Assert.Equal(WholeList, Last(Run("network on\ntab List\nclick btnRetryList\n", "offline")));
+        }
+
+        [Fact]
+        public void ListShowsEachWordUnderItsHeading()
+        {
+            StartApi();
+            Assert.Equal(WholeList, Last(Run("tab List\n")));
+        }
+
+        [Fact]
+        public void SearchShowsTheWordsWithThePrefixInAnyCase()
+        {
+            StartApi();
+            var output = Run("tab List\ntype SearchBar eL\n");
+            Assert.Equal("Daily Word | [List] | Settings\n<eL>\nE\n  Eloquent\n\n", Last(output));
+            output = Run("tab List\ntype SearchBar zz\n");
+            Assert.Equal("Daily Word | [List] | Settings\n<zz>\nNo Word Found.\n\n", Last(output));
+            Assert.Equal(WholeList, Last(Run("tab List\ntype SearchBar zz\ntype SearchBar\n")));
+        }
+
+        [Fact]
+        public void TapShowsTheWordByItsIdOrAlerts()
+        {
+            StartApi();
+            var phone = new Phone(false);
+            phone.Do(() => phone.Command("tab List"));
+            phone.Do(() => phone.Command("tap Candid"));
+            var tapped = Last(screen.ToString());
+            Assert.Contains("[Daily Word] | List | Settings\nDaily Word\n08-04-2020\n[btnDate: icon_date]\nCandid\n[btnSpeak: icon_sound]\nopen and honest\nA candid answer.\n", tapped);
+
+            // GetWordByID is public: an ID the service does not know.
+            phone.Do(async () => await ((MainPage)phone.App.MainPage).GetWordByID(99));
+            Assert.Contains("alert: Error: No Data Found For Your Selected Word. [OK]\n", screen.ToString());
+            Assert.Equal(tapped, Last(screen.ToString()));
         }
     }
 }
