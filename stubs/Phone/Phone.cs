@@ -24,6 +24,11 @@ namespace DailyWord.Stubs
 
         public App App { get; private set; }
 
+        TabbedPage Tabs => (TabbedPage)App.MainPage;
+
+        // The views of the current tab that are shown, in order.
+        IEnumerable<View> Screen => Visible(((ContentPage)Tabs.CurrentPage).Content);
+
         static Phone()
         {
             // The platform's alert dialog: shows the alert and presses its only button.
@@ -43,17 +48,16 @@ namespace DailyWord.Stubs
             {
                 App = new App();
                 Application.Current = App;
-                var tabs = (TabbedPage)App.MainPage;
-                foreach (var page in tabs.Children.Append<Page>(tabs))
+                foreach (var page in Tabs.Children.Append<Page>(Tabs))
                 {
                     page.IsPlatformEnabled = true;
                 }
-                foreach (var picker in tabs.Descendants().OfType<DatePicker>())
+                foreach (var picker in Tabs.Descendants().OfType<DatePicker>())
                 {
                     picker.FocusChangeRequested += (sender, e) => AskDate(picker, e);
                 }
                 App.SendStart();
-                tabs.SendAppearing();
+                Tabs.SendAppearing();
             });
         }
 
@@ -85,12 +89,11 @@ namespace DailyWord.Stubs
         {
             var verb = line.Split(' ')[0];
             var rest = line.Substring(verb.Length).Trim();
-            var tabs = (TabbedPage)App.MainPage;
-            var views = Visible(((ContentPage)tabs.CurrentPage).Content).ToList();
+            var views = Screen.ToList();
             switch (verb)
             {
                 case "tab":
-                    tabs.CurrentPage = tabs.Children.FirstOrDefault(p => p.Title == rest) ?? tabs.CurrentPage;
+                    Tabs.CurrentPage = Tabs.Children.FirstOrDefault(p => p.Title == rest) ?? Tabs.CurrentPage;
                     break;
                 case "click":
                     views.OfType<Button>().FirstOrDefault(b => b.StyleId == rest)?.SendClicked();
@@ -129,9 +132,8 @@ namespace DailyWord.Stubs
 
         void Print()
         {
-            var tabs = (TabbedPage)App.MainPage;
-            Console.WriteLine(string.Join(" | ", tabs.Children.Select(p => p == tabs.CurrentPage ? "[" + p.Title + "]" : p.Title)));
-            foreach (var line in Visible(((ContentPage)tabs.CurrentPage).Content).SelectMany(Show))
+            Console.WriteLine(string.Join(" | ", Tabs.Children.Select(p => p == Tabs.CurrentPage ? "[" + p.Title + "]" : p.Title)));
+            foreach (var line in Screen.SelectMany(Show))
             {
                 Console.WriteLine(line);
             }
