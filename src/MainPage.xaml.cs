@@ -187,6 +187,7 @@ namespace DailyWord
                 // GetAllWords takes no filter, so an empty body is posted.
                 var rslt = await CallWebAPI("GetAllWords", "");
                 var LL = (GETWordList)JsonConvert.DeserializeObject(rslt, typeof(GETWordList));
+                WordListGrouped = new List<WordsListModelGrouped>();
                 for (int i = 0; i < ALPHA_CHAR.Length; i++)
                 {
                     List<WordsListModel> LL1 = new List<WordsListModel>();
@@ -332,17 +333,21 @@ namespace DailyWord
         {
             // Each call builds its own client with the base address, so EndPoint is a path
             // relative to it.
-            HttpClient APIClient = new System.Net.Http.HttpClient();
-            // Allows a slow response up to 120 seconds. Only then does the call throw into the
-            // caller's catch.
-            APIClient.Timeout = TimeSpan.FromSeconds(120);
-            var content = new StringContent(Parameters, Encoding.UTF8, "application/json");
-            APIClient.BaseAddress = new Uri(BASE_URL);
-            var response = await APIClient.PostAsync(EndPoint, content);
-            // The body is returned whatever the HTTP status. If it does not match the expected
-            // model, the callers' catch blocks handle it.
-            var Responsedata = await response.Content.ReadAsStringAsync();
-            return Responsedata;
+            using (HttpClient APIClient = new System.Net.Http.HttpClient())
+            {
+                // Allows a slow response up to 120 seconds. Only then does the call throw into the
+                // caller's catch.
+                APIClient.Timeout = TimeSpan.FromSeconds(120);
+                var content = new StringContent(Parameters, Encoding.UTF8, "application/json");
+                APIClient.BaseAddress = new Uri(BASE_URL);
+                using (var response = await APIClient.PostAsync(EndPoint, content))
+                {
+                    // The body is returned whatever the HTTP status. If it does not match the expected
+                    // model, the callers' catch blocks handle it.
+                    var Responsedata = await response.Content.ReadAsStringAsync();
+                    return Responsedata;
+                }
+            }
         }
 
         private async void DPChangeDate_DateSelected(object sender, DateChangedEventArgs e)
@@ -448,6 +453,7 @@ namespace DailyWord
             {
                 var rslt = await CallWebAPI("GetAllWords", "");
                 var LL = (GETWordList)JsonConvert.DeserializeObject(rslt, typeof(GETWordList));
+                WordListGrouped = new List<WordsListModelGrouped>();
                 for (int i = 0; i < ALPHA_CHAR.Length; i++)
                 {
                     List<WordsListModel> LL1 = new List<WordsListModel>();

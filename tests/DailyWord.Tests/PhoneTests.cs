@@ -191,6 +191,12 @@ namespace DailyWord.Tests
         {
             StartApi();
             Assert.Equal(WholeList, Last(Run("tab List\n")));
+
+            // The page appears again, as when the app comes back: the list loads anew, with no word twice.
+            var phone = new Phone(false);
+            phone.Do(() => phone.Command("tab List"));
+            phone.Do(() => { phone.App.MainPage.SendDisappearing(); phone.App.MainPage.SendAppearing(); });
+            Assert.Equal(WholeList, Last(screen.ToString()));
         }
 
         [Fact]
