@@ -186,26 +186,26 @@ namespace DailyWord
             {
                 // GetAllWords takes no filter, so an empty body is posted.
                 var rslt = await CallWebAPI("GetAllWords", "");
-                var LL = (GETWordList)JsonConvert.DeserializeObject(rslt, typeof(GETWordList));
+                var AllWords = (GETWordList)JsonConvert.DeserializeObject(rslt, typeof(GETWordList));
                 WordListGrouped = new List<WordsListModelGrouped>();
                 for (int i = 0; i < ALPHA_CHAR.Length; i++)
                 {
-                    List<WordsListModel> LL1 = new List<WordsListModel>();
+                    List<WordsListModel> LetterWords = new List<WordsListModel>();
                     // StartsWith with one uppercase letter is case-sensitive. A word whose first
                     // character is not a capital A to Z matches no letter, so it lands in no group
                     // and never appears in the list.
-                    LL1 = LL.Result.Where(x => x.Word.StartsWith(ALPHA_CHAR[i].ToString())).ToList();
-                    if (LL1 != null && LL1.Count != 0)
+                    LetterWords = AllWords.Result.Where(x => x.Word.StartsWith(ALPHA_CHAR[i].ToString())).ToList();
+                    if (LetterWords != null && LetterWords.Count != 0)
                     {
-                        WordsListModelGrouped LL2 = new WordsListModelGrouped();
-                        foreach (var item in LL1)
+                        WordsListModelGrouped Group = new WordsListModelGrouped();
+                        foreach (var item in LetterWords)
                         {
-                            LL2.Add(item);
+                            Group.Add(item);
                         }
-                        LL2.Heading = ALPHA_CHAR[i].ToString();
+                        Group.Heading = ALPHA_CHAR[i].ToString();
                         // Groups are appended in ALPHA_CHAR order, so the list shows headings A to
                         // Z. Letters with no words get no group.
-                        WordListGrouped.Add(LL2);
+                        WordListGrouped.Add(Group);
                     }
                 }
 
@@ -385,31 +385,31 @@ namespace DailyWord
             }
             else
             {
-                List<WordsListModelGrouped> SortedWordListGrouped = new List<WordsListModelGrouped>();
+                List<WordsListModelGrouped> MatchingWordListGrouped = new List<WordsListModelGrouped>();
                 foreach (var item in WordListGrouped)
                 {
-                    WordsListModelGrouped LL2 = new WordsListModelGrouped();
-                    foreach (var item2 in item.Word)
+                    WordsListModelGrouped Group = new WordsListModelGrouped();
+                    foreach (var word in item.Word)
                     {
                         // The search compares uppercased copies, so it ignores case. It matches
                         // prefixes only: "fla" finds "Flabbergasted" but "gas" does not.
-                        if (item2.Word.ToUpper().StartsWith(e.NewTextValue.ToUpper()))
+                        if (word.Word.ToUpper().StartsWith(e.NewTextValue.ToUpper()))
                         {
-                            LL2.Add(item2);
+                            Group.Add(word);
                             // The heading is set only when a word matches, so a group that ends up
                             // empty is dropped by the Count check below.
-                            LL2.Heading = item.Heading;
+                            Group.Heading = item.Heading;
                         }
 
                     }
-                    if (LL2.Count != 0)
+                    if (Group.Count != 0)
                     {
-                        SortedWordListGrouped.Add(LL2);
+                        MatchingWordListGrouped.Add(Group);
                     }
                 }
-                _observableList = new ObservableCollection<WordsListModelGrouped>(SortedWordListGrouped);
-                lstWord.ItemsSource = SortedWordListGrouped;
-                if (SortedWordListGrouped.Count == 0)
+                _observableList = new ObservableCollection<WordsListModelGrouped>(MatchingWordListGrouped);
+                lstWord.ItemsSource = MatchingWordListGrouped;
+                if (MatchingWordListGrouped.Count == 0)
                 {
                     this.lstWord.IsVisible = false;
                     this.lblempty.IsVisible = true;
@@ -452,21 +452,21 @@ namespace DailyWord
             try
             {
                 var rslt = await CallWebAPI("GetAllWords", "");
-                var LL = (GETWordList)JsonConvert.DeserializeObject(rslt, typeof(GETWordList));
+                var AllWords = (GETWordList)JsonConvert.DeserializeObject(rslt, typeof(GETWordList));
                 WordListGrouped = new List<WordsListModelGrouped>();
                 for (int i = 0; i < ALPHA_CHAR.Length; i++)
                 {
-                    List<WordsListModel> LL1 = new List<WordsListModel>();
-                    LL1 = LL.Result.Where(x => x.Word.StartsWith(ALPHA_CHAR[i].ToString())).ToList();
-                    if (LL1 != null && LL1.Count != 0)
+                    List<WordsListModel> LetterWords = new List<WordsListModel>();
+                    LetterWords = AllWords.Result.Where(x => x.Word.StartsWith(ALPHA_CHAR[i].ToString())).ToList();
+                    if (LetterWords != null && LetterWords.Count != 0)
                     {
-                        WordsListModelGrouped LL2 = new WordsListModelGrouped();
-                        foreach (var item in LL1)
+                        WordsListModelGrouped Group = new WordsListModelGrouped();
+                        foreach (var item in LetterWords)
                         {
-                            LL2.Add(item);
+                            Group.Add(item);
                         }
-                        LL2.Heading = ALPHA_CHAR[i].ToString();
-                        WordListGrouped.Add(LL2);
+                        Group.Heading = ALPHA_CHAR[i].ToString();
+                        WordListGrouped.Add(Group);
                     }
                 }
                 _observableList = new ObservableCollection<WordsListModelGrouped>(WordListGrouped);
