@@ -190,11 +190,10 @@ namespace DailyWord
                 WordListGrouped = new List<WordsListModelGrouped>();
                 for (int i = 0; i < ALPHA_CHAR.Length; i++)
                 {
-                    List<WordsListModel> LetterWords = new List<WordsListModel>();
                     // StartsWith with one uppercase letter is case-sensitive. A word whose first
                     // character is not a capital A to Z matches no letter, so it lands in no group
                     // and never appears in the list.
-                    LetterWords = AllWords.Result.Where(x => x.Word.StartsWith(ALPHA_CHAR[i].ToString())).ToList();
+                    List<WordsListModel> LetterWords = AllWords.Result.Where(x => x.Word.StartsWith(ALPHA_CHAR[i].ToString())).ToList();
                     if (LetterWords != null && LetterWords.Count != 0)
                     {
                         WordsListModelGrouped Group = new WordsListModelGrouped();
@@ -333,7 +332,7 @@ namespace DailyWord
         {
             // Each call builds its own client with the base address, so EndPoint is a path
             // relative to it.
-            using (HttpClient APIClient = new System.Net.Http.HttpClient())
+            using (HttpClient APIClient = new HttpClient())
             {
                 // Allows a slow response up to 120 seconds. Only then does the call throw into the
                 // caller's catch.
@@ -344,8 +343,7 @@ namespace DailyWord
                 {
                     // The body is returned whatever the HTTP status. If it does not match the expected
                     // model, the callers' catch blocks handle it.
-                    var Responsedata = await response.Content.ReadAsStringAsync();
-                    return Responsedata;
+                    return await response.Content.ReadAsStringAsync();
                 }
             }
         }
@@ -456,8 +454,7 @@ namespace DailyWord
                 WordListGrouped = new List<WordsListModelGrouped>();
                 for (int i = 0; i < ALPHA_CHAR.Length; i++)
                 {
-                    List<WordsListModel> LetterWords = new List<WordsListModel>();
-                    LetterWords = AllWords.Result.Where(x => x.Word.StartsWith(ALPHA_CHAR[i].ToString())).ToList();
+                    List<WordsListModel> LetterWords = AllWords.Result.Where(x => x.Word.StartsWith(ALPHA_CHAR[i].ToString())).ToList();
                     if (LetterWords != null && LetterWords.Count != 0)
                     {
                         WordsListModelGrouped Group = new WordsListModelGrouped();
