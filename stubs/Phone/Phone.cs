@@ -188,7 +188,7 @@ namespace DailyWord.Stubs
         {
             if (callback()) StartTimer(interval, callback);
         }));
-        // No job reaches these.
+        // Nothing the app does calls these.
         public Ticker CreateTicker() => throw new NotSupportedException();
         public string GetHash(string input) => throw new NotSupportedException();
         public string GetMD5Hash(string input) => throw new NotSupportedException();
